@@ -5,7 +5,6 @@ using Localization.Resources.AbpUi;
 using Microsoft.Extensions.DependencyInjection;
 using Melteria.Shared;
 using Volo.Abp.AspNetCore.Mvc;
-using Volo.Abp.AspNetCore.Mvc.Localization;
 using Volo.Abp.Localization;
 using Volo.Abp.Modularity;
 using Melteria.NameTranslator;

@@ -1,0 +1,3 @@
+namespace Melteria.Ris.Localization;
+
+public class RisResource { }

@@ -1,0 +1,64 @@
+using System.Net.Http.Json;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Melteria.Ris.Tests;
+
+// One test a job, through the real host on a database of its own.
+public class RisApiTests(WebApplicationFactory<Program> api) : IClassFixture<WebApplicationFactory<Program>>
+{
+    static readonly string S1 = Id(11), S2 = Id(12), C1 = Id(21), C2 = Id(22), M1 = Id(41), M2 = Id(42);
+    readonly Guid User = Guid.NewGuid(), Patient = Guid.NewGuid();
+
+    static RisApiTests() => Environment.SetEnvironmentVariable("ConnectionStrings__Default", $"Data Source={Path.GetTempFileName()}");
+
+    static string Id(int number) => $"00000000-0000-0000-0000-{number:D12}";
+
+    HttpClient Client(string permissions = null)
+    {
+        var client = api.CreateClient();
+        client.DefaultRequestHeaders.Add("X-User-Id", $"{User}");
+        client.DefaultRequestHeaders.Add("X-User-Name", $"{User}");
+        client.DefaultRequestHeaders.Add("X-Permissions", permissions ?? string.Join(",", typeof(RisController).Assembly.GetTypes()
+            .SelectMany(t => t.GetMethods()).SelectMany(m => m.GetCustomAttributes<AuthorizeAttribute>()).Select(a => a.Policy)));
+        return client;
+    }
+
+    // A ResultDto gives its data, or its message when it failed.
+    async Task<JsonNode> Call(string method, string url, object body = null)
+    {
+        var response = await Client().SendAsync(new(new(method), "api/ris/" + url) { Content = JsonContent.Create(body) });
+        var json = JsonNode.Parse(await response.Content.ReadAsStringAsync());
+        return json is JsonObject o && o.ContainsKey("message") && o["isSuccess"] is { } ok ? (bool)ok ? o["data"] : o["message"] : json;
+    }
+
+    static object Line(string service, string plan, int quantity = 1) => new { ServiceId = service, CoveragePlanId = plan, Quantity = quantity };
+
+    Task<JsonNode> Order(params object[] lines) => Call("POST", "order", new { PatientId = Patient, BranchId = Id(31), Services = lines });
+
+    // S1, S2, S1... on these modalities.
+    Task<JsonNode> Reserve(params string[] modalities) => Call("POST", "reservation", new
+    {
+        PatientId = Patient, BranchId = Id(31), Date = "2026-03-02", Services = modalities.Select((m, i) => new { ServiceId = i % 2 == 0 ? S1 : S2, ModalityId = m })
+    });
+
+    [Fact]
+    public async Task Preferences_are_one_row_replaced_on_each_call()
+    {
+        var client = Client("");
+        await client.PostAsJsonAsync("api/ris/settings/SetRisUserPreferences", new { BranchId = M1 });
+        await client.PostAsJsonAsync("api/ris/settings/SetRisUserPreferences", new { ModalityGroupId = M1 });
+        var row = api.Services.CreateScope().ServiceProvider.GetRequiredService<RisDbContext>().UserPreferences.Find(User);
+        Assert.Equal((null, Guid.Parse(M1)), (row.BranchId, row.ModalityGroupId));
+    }
+
+    [Fact]
+    public async Task Access_needs_sign_in_and_permission()
+    {
+        Assert.Equal(401, (int)(await api.CreateClient().GetAsync("api/ris/reservation/GetList")).StatusCode);
+        Assert.Equal(403, (int)(await Client("Ris.Order").GetAsync("api/ris/reservation/GetList")).StatusCode);
+    }
+}
