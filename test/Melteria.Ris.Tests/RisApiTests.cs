@@ -61,4 +61,31 @@ public class RisApiTests(WebApplicationFactory<Program> api) : IClassFixture<Web
         Assert.Equal(401, (int)(await api.CreateClient().GetAsync("api/ris/reservation/GetList")).StatusCode);
         Assert.Equal(403, (int)(await Client("Ris.Order").GetAsync("api/ris/reservation/GetList")).StatusCode);
     }
+
+    [Fact]
+    public async Task Booking_makes_a_reservation_per_modality()
+    {
+        Assert.Equal(2, (await Reserve(M1, M2, M2)).AsArray().Count);
+        Assert.Contains("service", (string)await Reserve());
+    }
+
+    [Fact]
+    public async Task Reservations_are_rescheduled_and_deleted()
+    {
+        var id = (await Reserve(M1))[0]["id"];
+        Assert.Equal("2026-03-05T00:00:00", (string)(await Call("PUT", $"reservation/Reschedule?id={id}&newDate=2026-03-05"))["date"]);
+        await Call("DELETE", $"reservation/{id}");
+        Assert.Contains("not found", (string)await Call("GET", $"reservation/{id}"));
+    }
+
+    [Fact]
+    public async Task Confirmation_keeps_the_chosen_services()
+    {
+        var id = (await Reserve(M1))[0]["id"];
+        var other = (await Reserve(M2, M2))[0]["id"];
+        await Call("PUT", $"reservation/ChangeManyStatus?ids={other}", new[] { S2 });
+        var map = $"reservation/GetPatientReservedServicesInSameBranchIdsForConfirmation?patientId={Patient}&reservationId={id}";
+        Assert.Equal($"{{\"{other}\":[\"{S2}\"]}}", (await Call("GET", map)).ToJsonString());
+        Assert.Contains("malformed", (string)await Call("PUT", "reservation/ChangeManyStatus?ids=x", new Guid[0]));
+    }
 }
