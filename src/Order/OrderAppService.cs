@@ -106,3 +106,114 @@ public class Order : OrderDto<OrderService.OrderService>
         RemainingAmount = NetAmount - PaidAmount;
     }
 }
+
+public class OrderAppService(RisDbContext db, IOrderCalculationsAppService calculations, CurrentUser currentUser) : IOrderAppService, ITransientDependency
+{
+    private const string NotFound = "Order not found.";
+
+    public Task<string> GetOrderCodeByReservationIdAsync(Guid reservationId) =>
+        db.Orders.Where(o => o.ReservationId == reservationId).Select(o => o.Code).FirstOrDefaultAsync();
+
+    public Task<ResultDto<OrderDto>> GetAsync(Guid id) => Change(id, o => { });
+
+    public Task<ResultDto<PagedResultDto<OrderDto>>> GetListAsync(OrderGetListDto input) => Filter(input).ToPagedResultAsync(input, o => o.Adapt<OrderDto>());
+
+    public Task<ResultDto<PagedResultDto<OrderServiceDirDto>>> GetListWithDetailsAsync(OrderGetListDto input) =>
+        Details(input, l => true).ToPagedResultAsync(input, d => d);
+
+    public Task<ResultDto<PagedResultDto<OrderInvoiceDto>>> GetOrderInvoiceListAsync(OrderGetListDto input) =>
+        Filter(input).ToPagedResultAsync(input, o => o.Adapt<OrderInvoiceDto>());
+
+    public async Task<ResultDto<OrderDto>> CreateAsync(CreateUpdateOrderDto input)
+    {
+        var order = input.Adapt<Order>();
+        order.Services = await PriceAsync(input.Services);
+        order.Code = (int.Parse(await db.Orders.MaxAsync(o => o.Code) ?? "0") + 1).ToString("D6");
+        order.CreationTime = DateTime.Now;
+        order.Recalculate();
+        if (await db.Reservations.FindAsync(input.ReservationId ?? Guid.Empty) is { } reservation) reservation.Status = ReservationStatusEnum.Arrived;
+        db.Orders.Add(order);
+        await db.SaveChangesAsync();
+        return ResultDto.Ok(order.Adapt<OrderDto>());
+    }
+
+    public Task<ResultDto<AddOrderServiceDto>> GetAddOrderServiceDtoAsync(Guid id) => Change(id, o => { }, o => o.Adapt<AddOrderServiceDto>());
+
+    public async Task<ResultDto> DeleteAsync(Guid id) => await Change(id, o => db.Orders.Remove(o));
+
+    public Task<ResultDto<OrderDto>> CancelAsync(Guid id, Shared.CancellationReasonDto reason) =>
+        Change(id, o => { o.IsCancelled = true; o.CancellationReason = reason?.Reason; o.Services.ForEach(l => l.Status = OrderServiceStatusEnum.Cancelled); });
+
+    public Task<ResultDto<OrderDto>> UpdateOrderVisitInfoAsync(Guid id, UpdateOrderVisitInfoDto input) => Change(id, o => input.Adapt(o));
+
+    public Task<ResultDto<OrderDto>> UpdateOrderAttachmentsAsync(Guid id, ICollection<OrderValueObjectDto> attachedFiles) =>
+        Change(id, o => o.Attachments = attachedFiles.ToList());
+
+    public Task<ResultDto<OrderDto>> UpdateOrderMedicalAttachmentsAsync(Guid id, ICollection<OrderValueObjectDto> attachedFiles) =>
+        Change(id, o => o.MedicalAttachments = attachedFiles.ToList());
+
+    public Task<ResultDto<OrderDto>> UpdateOrderExtraInputsAsync(Guid id, ICollection<OrderProviderExtraInputDto> extraInputs) =>
+        Change(id, o => o.ExtraInputs = extraInputs.ToList());
+
+    public async Task<IRemoteStreamContent> ExportServiceDirAsync(OrderGetListDto input)
+    {
+        var columns = typeof(OrderServiceDirDto).GetProperties();
+        var csv = new StringBuilder().AppendLine(string.Join(",", columns.Select(c => c.Name)));
+        foreach (var row in await Details(input, l => true).ToListAsync())
+            csv.AppendLine(string.Join(",", columns.Select(c => c.GetValue(row))));
+        return new RemoteStreamContent(new MemoryStream(Encoding.UTF8.GetBytes(csv.ToString())), "ServiceDir.csv", "text/csv");
+    }
+
+    public async Task<ResultDto<OrderDto>> CollectMoneyAsync(CollectOrderMoneyDto input)
+    {
+        if (input.Amount <= 0) return ResultDto.Fail<OrderDto>("The amount must be above zero.");
+        if (await db.Orders.FindAsync(input.OrderId) is { IsCancelled: true }) return ResultDto.Fail<OrderDto>("The order is cancelled.");
+        var shift = await db.GetOpenShiftAsync(currentUser);
+        return await Change(input.OrderId, o => { o.PaidAmount += input.Amount; shift.Balance += input.Amount; });
+    }
+
+    public Task<ResultDto<OrderMoneyDto>> GetOrderMoneyAsync(Guid orderId) => Change(orderId, o => { }, o => o.Adapt<OrderMoneyDto>());
+
+    public async Task<ResultDto<OrderDto>> AddOrderServicesAsync(Guid id, AddOrderServiceDto input)
+    {
+        var lines = await PriceAsync(input.Services);
+        return await Change(id, o =>
+        {
+            o.Services.AddRange(lines.Where(l => o.Services.All(s => s.ServiceId != l.ServiceId)));
+            o.ExtraDiscount = input.ExtraDiscount;
+            o.IsPercentageDiscount = input.IsPercentageDiscount;
+        });
+    }
+
+    public Task<ResultDto<PagedResultDto<OrderServiceDirDto>>> TechnicianOrdersFilteredDetailsQuery(OrderGetListDto input) =>
+        Details(input, l => l.IsAuthorized && l.Status != OrderServiceStatusEnum.Performed && l.Status != OrderServiceStatusEnum.Cancelled)
+            .ToPagedResultAsync(input, d => d);
+
+    public Task<List<Guid>> GetServicesIdsAsync(Guid OrderId) =>
+        db.OrderServices.Where(l => l.OrderId == OrderId).Select(l => l.ServiceId).ToListAsync();
+
+    private Task<ResultDto<OrderDto>> Change(Guid id, Action<Order> change) => Change(id, change, o => o.Adapt<OrderDto>());
+
+    private async Task<ResultDto<T>> Change<T>(Guid id, Action<Order> change, Func<Order, T> result)
+    {
+        if (await db.FindOrderAsync(id) is not { } order) return ResultDto.Fail<T>(NotFound);
+        change(order);
+        order.Recalculate();
+        await db.SaveChangesAsync();
+        return ResultDto.Ok(result(order));
+    }
+
+    private async Task<List<OrderService.OrderService>> PriceAsync(List<LineItemCalculationRequest> services) =>
+        (await Task.WhenAll((services ?? []).Select(calculations.CalculateLineItem))).Adapt<List<OrderService.OrderService>>();
+
+    private IQueryable<Order> Filter(OrderGetListDto input) => db.Orders
+        .Where(o => input.PatientId == null || o.PatientId == input.PatientId)
+        .Where(o => input.BranchId == null || o.BranchId == input.BranchId)
+        .Where(o => input.From == null || o.CreationTime >= input.From)
+        .Where(o => input.To == null || o.CreationTime <= input.To)
+        .OrderByDescending(o => o.Code);
+
+    private IQueryable<OrderServiceDirDto> Details(OrderGetListDto input, Expression<Func<OrderService.OrderService, bool>> lines) =>
+        Filter(input).SelectMany(o => o.Services.AsQueryable().Where(lines), (o, l) => new OrderServiceDirDto(o.OrderId, o.Code, o.PatientId, o.BranchId,
+            o.CreationTime, l.Id, l.ServiceId, l.Status, l.IsStat, l.IsAuthorized, l.PerformingPhysicianId, l.NetAmount));
+}

@@ -88,4 +88,33 @@ public class RisApiTests(WebApplicationFactory<Program> api) : IClassFixture<Web
         Assert.Equal($"{{\"{other}\":[\"{S2}\"]}}", (await Call("GET", map)).ToJsonString());
         Assert.Contains("malformed", (string)await Call("PUT", "reservation/ChangeManyStatus?ids=x", new Guid[0]));
     }
+
+    [Fact]
+    public async Task An_order_marks_its_reservation_arrived()
+    {
+        var id = (await Reserve(M1))[0]["id"];
+        await Call("POST", "order", new { ReservationId = id, Services = new[] { Line(S1, C1) } });
+        Assert.Equal(2, (int)(await Call("GET", $"reservation/{id}"))["status"]);
+        Assert.Contains("No price", (string)(await Order(Line(S2, C2)))["message"]);
+    }
+
+    [Fact]
+    public async Task Prices_follow_the_discount_rules()
+    {
+        Assert.Equal(370m, (decimal)(await Call("POST", "order/CalculateLineItem", Line(S1, C2, 2)))["netAmount"]);
+        Assert.Equal(297m, (decimal)(await Call("POST", "order/CalculateOrder?extraDiscount=10&IsPercentageDiscount=true", new[] { Line(S1, C1, 2), Line(S2, C1) }))["netAmount"]);
+    }
+
+    [Fact]
+    public async Task New_services_are_added_once()
+    {
+        var id = (await Order(Line(S1, C1, 2)))["orderId"];
+        Assert.Equal(320m, (decimal)(await Call("PUT", $"order/AddOrderServices?id={id}", new { ExtraDiscount = 10, Services = new[] { Line(S1, C1), Line(S2, C1) } }))["netAmount"]);
+    }
+
+    [Fact]
+    public async Task Cancelling_an_order_cancels_its_lines()
+    {
+        Assert.Equal(3, (int)(await Call("PUT", $"order/Cancel?id={(await Order(Line(S1, C1)))["orderId"]}", new { }))["services"][0]["status"]);
+    }
 }
