@@ -51,3 +51,75 @@ public record CreateOrderServiceDto(Guid OrderId, Guid ServiceId, Guid CoverageP
 public record AssignPerformingPhysicianDto(Guid OrderServiceId, Guid PhysicianId);
 
 public class OrderService : OrderServiceDto { }
+
+public class OrderServiceAppService(RisDbContext db, IOrderCalculationsAppService calculations) : IOrderServiceAppService, ITransientDependency
+{
+    private const string NotFound = "Ordered service not found.";
+
+    public Task<ResultDto<OrderServiceDto>> GetAsync(Guid id) => Change(id, l => l.Adapt<OrderServiceDto>());
+
+    public async Task<ResultDto<List<Guid>>> GetOrderCoveragePlanIdsAsync(Guid orderId) =>
+        ResultDto.Ok(await db.OrderServices.Where(l => l.OrderId == orderId).Select(l => l.CoveragePlanId).Distinct().ToListAsync());
+
+    public Task<ResultDto<PagedResultDto<OrderServiceDto>>> GetListAsync(OrderServiceGetListDto input) => db.OrderServices
+        .Where(l => input.OrderId == null || l.OrderId == input.OrderId)
+        .Where(l => input.Status == null || l.Status == input.Status)
+        .OrderBy(l => l.OrderId)
+        .ToPagedResultAsync(input, l => l.Adapt<OrderServiceDto>());
+
+    public async Task<ResultDto<OrderServiceDto>> CreateAsync(CreateOrderServiceDto input)
+    {
+        if (await db.FindOrderAsync(input.OrderId) is not { } order) return ResultDto.Fail<OrderServiceDto>("Order not found.");
+        var line = (await calculations.CalculateLineItem(new(input.ServiceId, input.CoveragePlanId, input.Quantity))).Adapt<OrderService>();
+        line.IsStat = input.IsStat;
+        order.Services.Add(line);
+        order.Recalculate();
+        await db.SaveChangesAsync();
+        return ResultDto.Ok(line.Adapt<OrderServiceDto>());
+    }
+
+    public async Task<ResultDto<OrderServiceDto>> UpdateAsync(Guid id, UpdateOrderServiceDto input)
+    {
+        if (await db.OrderServices.FindAsync(id) is not { } line) return ResultDto.Fail<OrderServiceDto>(NotFound);
+        var priced = await calculations.CalculateLineItem(new(line.ServiceId, input.CoveragePlanId, input.Quantity));
+        return await Change(id, l => priced.Adapt(l).Adapt<OrderServiceDto>());
+    }
+
+    public async Task<ResultDto> ChangeStatusAsync(Guid id, OrderServiceStatusEnum status) => await Change(id, l => l.Status = status);
+
+    public Task<ResultDto<OrderServiceDto>> CancelAsync(Guid id, Shared.CancellationReasonDto reason) =>
+        Change(id, l => { l.Status = OrderServiceStatusEnum.Cancelled; l.CancellationReason = reason?.Reason; return l.Adapt<OrderServiceDto>(); });
+
+    public async Task<ResultDto> AssignPerformingPhysicianAsync(AssignPerformingPhysicianDto assignPerformingPhysicianDto) =>
+        await Change(assignPerformingPhysicianDto.OrderServiceId, l => l.PerformingPhysicianId = assignPerformingPhysicianDto.PhysicianId);
+
+    public async Task<ResultDto> ChangePriorityAsync(Guid id, bool stat) => await Change(id, l => l.IsStat = stat);
+
+    public async Task<ResultDto> AuthorizeAsync(Guid id) => await Change(id, l => l.IsAuthorized = true);
+
+    public Task<ResultDto<string>> GetOrderServiceCommentAsync(Guid id) => Change(id, l => l.Comment);
+
+    public Task<ResultDto<bool>> UpdateOrderServiceCommentAsync(Guid id, string newComment) => Change(id, l => { l.Comment = newComment; return true; });
+
+    public Task<ResultDto<bool>> UpdateOrderServiceStartProcedureAsync(Guid id) =>
+        Change(id, l => { l.Status = OrderServiceStatusEnum.Started; l.StartTime = DateTime.Now; return true; });
+
+    public async Task<ResultDto<bool>> UpdateOrderServiceEndProcedureAsync(Guid id)
+    {
+        if ((await db.OrderServices.FindAsync(id))?.Status != OrderServiceStatusEnum.Started) return ResultDto.Fail<bool>("The procedure has not been started.");
+        return await Change(id, l => { l.Status = OrderServiceStatusEnum.Performed; l.EndTime = DateTime.Now; return true; });
+    }
+
+    public Task<ResultDto<bool>> UpdateOrderServiceResetProcedureAsync(Guid id) =>
+        Change(id, l => { l.Status = OrderServiceStatusEnum.Ordered; l.StartTime = l.EndTime = null; return true; });
+
+    private async Task<ResultDto<T>> Change<T>(Guid id, Func<OrderService, T> change)
+    {
+        var order = await db.Orders.Include(o => o.Services).FirstOrDefaultAsync(o => o.Services.Any(l => l.Id == id));
+        if (order == null) return ResultDto.Fail<T>(NotFound);
+        var result = change(order.Services.First(l => l.Id == id));
+        order.Recalculate();
+        await db.SaveChangesAsync();
+        return ResultDto.Ok(result);
+    }
+}

@@ -117,4 +117,21 @@ public class RisApiTests(WebApplicationFactory<Program> api) : IClassFixture<Web
     {
         Assert.Equal(3, (int)(await Call("PUT", $"order/Cancel?id={(await Order(Line(S1, C1)))["orderId"]}", new { }))["services"][0]["status"]);
     }
+
+    [Fact]
+    public async Task A_new_line_is_priced_into_its_order()
+    {
+        var id = (await Order(Line(S1, C1, 2)))["orderId"];
+        await Call("POST", "orderService", new { OrderId = id, ServiceId = S1, CoveragePlanId = C2, Quantity = 1 });
+        Assert.Equal(455m, (decimal)(await Call("GET", $"order/{id}"))["netAmount"]);
+    }
+
+    [Fact]
+    public async Task A_procedure_ends_once_started()
+    {
+        var id = (await Order(Line(S1, C2)))["services"][0]["id"];
+        Assert.Contains("not been started", (string)await Call("PUT", $"orderService/UpdateOrderServiceEndProcedure?id={id}"));
+        await Call("PUT", $"orderService/UpdateOrderServiceStartProcedure?id={id}");
+        Assert.True((bool)await Call("PUT", $"orderService/UpdateOrderServiceEndProcedure?id={id}"));
+    }
 }
