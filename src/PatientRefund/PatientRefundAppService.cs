@@ -30,3 +30,31 @@ public record PatientRefundGetListDto(Guid? AccountId) : PagedResultRequestDto;
 public class PatientRefund : PatientRefundDto { }
 
 public class PatientRefundReason : PatientRefundReasonDto { }
+
+public class PatientRefundAppService(RisDbContext db, CurrentUser currentUser) : IPatientRefundAppService, ITransientDependency
+{
+    public async Task<ResultDto<PatientRefundReasonDto>> CreateRefundAsync(PatientRefundReasonDto input)
+    {
+        if (string.IsNullOrWhiteSpace(input.Name)) return ResultDto.Fail<PatientRefundReasonDto>("A refund reason needs a name.");
+        var reason = new PatientRefundReason { Name = input.Name };
+        db.PatientRefundReasons.Add(reason);
+        await db.SaveChangesAsync();
+        return ResultDto.Ok(reason.Adapt<PatientRefundReasonDto>());
+    }
+
+    public Task<ResultDto<PagedResultDto<PatientRefundDto>>> GetListAsync(PatientRefundGetListDto input) => db.PatientRefunds
+        .Where(r => input.AccountId == null || r.AccountId == input.AccountId)
+        .OrderByDescending(r => r.CreationTime)
+        .ToPagedResultAsync(input, r => r.Adapt<PatientRefundDto>());
+
+    public async Task<ResultDto> RefundAsync(Guid accountId, decimal amount, Guid reasonId, string reason, string comment)
+    {
+        if (amount <= 0) return new ResultDto { Message = "The amount must be above zero." };
+        if (await db.PatientRefundReasons.FindAsync(reasonId) is not { } refundReason) return new ResultDto { Message = "Refund reason not found." };
+        db.PatientRefunds.Add(new PatientRefund { AccountId = accountId, Amount = amount, ReasonId = reasonId, Reason = reason ?? refundReason.Name,
+            Comment = comment, UserId = currentUser.Id, CreationTime = DateTime.Now });
+        (await db.GetOpenShiftAsync(currentUser)).Balance -= amount;
+        await db.SaveChangesAsync();
+        return new ResultDto { IsSuccess = true };
+    }
+}

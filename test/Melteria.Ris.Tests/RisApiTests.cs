@@ -134,4 +134,21 @@ public class RisApiTests(WebApplicationFactory<Program> api) : IClassFixture<Web
         await Call("PUT", $"orderService/UpdateOrderServiceStartProcedure?id={id}");
         Assert.True((bool)await Call("PUT", $"orderService/UpdateOrderServiceEndProcedure?id={id}"));
     }
+
+    [Fact]
+    public async Task Money_goes_to_the_order_and_the_shift()
+    {
+        var id = (await Order(Line(S1, C1, 2)))["orderId"];
+        Assert.Equal(170m, (decimal)(await Call("PUT", "order/CollectMoney", new { OrderId = id, Amount = 100 }))["remainingAmount"]);
+        Assert.Equal(100m, (decimal)await Call("GET", $"userShift/GetUserBalance?userName={User}"));
+        Assert.Contains("above zero", (string)await Call("PUT", "order/CollectMoney", new { OrderId = id }));
+    }
+
+    [Fact]
+    public async Task A_refund_is_paid_from_the_shift()
+    {
+        await Call("GET", $"patientRefund/Refund?amount=30&reasonId={(await Call("POST", "patientRefund/CreateRefund", new { Name = "x" }))["id"]}");
+        Assert.Equal(-30m, (decimal)await Call("GET", $"userShift/GetUserBalance?userId={User}"));
+        Assert.Contains("not found", (string)await Call("GET", $"patientRefund/Refund?amount=1&reasonId={User}"));
+    }
 }
