@@ -119,6 +119,15 @@ public class RisApiTests(WebApplicationFactory<Program> api) : IClassFixture<Web
     }
 
     [Fact]
+    public async Task The_technician_list_and_export_hold_authorized_lines()
+    {
+        var line = (await Order(Line(S1, C1), Line(S2, C1)))["services"][1]["id"];
+        await Call("PUT", $"orderService/Authorize?id={line}");
+        Assert.Single((await Call("GET", $"order/TechnicianOrdersFilteredDetailsQuery?PatientId={Patient}"))["items"].AsArray());
+        Assert.Contains($"{line},{S2},Ordered,False,True,,60", await Client().GetStringAsync($"api/ris/order/ExportServiceDir?PatientId={Patient}"));
+    }
+
+    [Fact]
     public async Task A_new_line_is_priced_into_its_order()
     {
         var id = (await Order(Line(S1, C1, 2)))["orderId"];
@@ -150,5 +159,18 @@ public class RisApiTests(WebApplicationFactory<Program> api) : IClassFixture<Web
         await Call("GET", $"patientRefund/Refund?amount=30&reasonId={(await Call("POST", "patientRefund/CreateRefund", new { Name = "x" }))["id"]}");
         Assert.Equal(-30m, (decimal)await Call("GET", $"userShift/GetUserBalance?userId={User}"));
         Assert.Contains("not found", (string)await Call("GET", $"patientRefund/Refund?amount=1&reasonId={User}"));
+    }
+
+    [Fact]
+    public async Task Charts_count_what_is_not_cancelled()
+    {
+        // Only this test uses branch 32 and April.
+        var input = new { BranchId = Id(32), Date = "2026-04-06", Services = new[] { new { ServiceId = S1, CoveragePlanId = C1, Quantity = 1, ModalityId = M2 } } };
+        await Call("POST", "reservation", input);
+        await Call("POST", "order", input);
+        await Call("PUT", $"order/Cancel?id={(await Call("POST", "order", input))["orderId"]}", new { });
+        Assert.Equal(135m, (decimal)(await Call("GET", $"dashboard/GetTargetsList?date={DateTime.Now:yyyy-MM-dd}&branchIds={Id(32)}"))[0]["achieved"]);
+        Assert.Equal(1, (int)(await Call("GET", $"dashboard/GetUtilizationList?date=2026-04-06&modalityGroupId={Id(51)}"))[1]["reserved"]);
+        Assert.Equal(1, (int)(await Call("GET", "dashboard/GetUtilizationHeatMapList?From=2026-04-01&To=2026-04-30"))[0]["count"]);
     }
 }
