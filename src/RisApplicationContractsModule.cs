@@ -6,8 +6,6 @@ namespace Melteria.Ris;
 
 public class RisApplicationContractsModule : AbpModule
 {
-    public override void ConfigureServices(ServiceConfigurationContext context)
-    {
+    public override void ConfigureServices(ServiceConfigurationContext context) =>
         Configure<AbpLocalizationOptions>(options => options.Resources.Add<RisResource>());
-    }
 }

@@ -20,8 +20,7 @@ public class RisDbContext(DbContextOptions<RisDbContext> options) : DbContext(op
     public async Task<UserShift.UserShift> GetOpenShiftAsync(CurrentUser user)
     {
         var shift = await UserShifts.FirstOrDefaultAsync(s => s.UserId == user.Id && s.IsOpen);
-        if (shift == null)
-            UserShifts.Add(shift = new() { UserId = user.Id, UserName = user.UserName, IsOpen = true, StartTime = DateTime.Now });
+        if (shift == null) UserShifts.Add(shift = new() { UserId = user.Id, UserName = user.UserName, IsOpen = true, StartTime = DateTime.Now });
         return shift;
     }
 }

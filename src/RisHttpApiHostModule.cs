@@ -19,7 +19,7 @@ public class RisHttpApiHostModule : AbpModule
         context.Services.AddSingleton<IAuthorizationPolicyProvider, PermissionPolicyProvider>();
         Configure<JsonOptions>(options =>
         {
-            // Fields show a tuple's values; a failed Result's Value, which throws, is left out.
+            // Tuples show their fields; a Result's Value, which throws once it failed, is left out.
             options.JsonSerializerOptions.IncludeFields = true;
             options.JsonSerializerOptions.TypeInfoResolver = new DefaultJsonTypeInfoResolver().WithAddedModifier(type =>
             {

@@ -30,7 +30,7 @@ public class AbpAspNetCoreMvcModule : AbpModule
         }));
 }
 
-// [RemoteService] POST/PUT: the complex parameter from the body; a stream sent as a file; UserFriendlyException: 400.
+// [RemoteService] POST/PUT: complex parameter from the body; stream sent as a file; UserFriendlyException: 400.
 class RemoteServiceConventions : ResultFilterAttribute, IApplicationModelConvention, IExceptionFilter
 {
     public void Apply(ApplicationModel application)

@@ -15,11 +15,7 @@ namespace Volo.Abp.Localization
 
     public class LocalizationResource : List<Type>
     {
-        public LocalizationResource AddBaseTypes(params Type[] types)
-        {
-            AddRange(types);
-            return this;
-        }
+        public LocalizationResource AddBaseTypes(params Type[] types) { AddRange(types); return this; }
     }
 }
 

@@ -1,4 +1,4 @@
-// Stand-in for sign-in: the caller and the permissions that each [Authorize("Ris.X")] needs come from headers.
+// Stand-in for sign-in: the caller and the permissions that [Authorize("Ris.X")] needs come from headers.
 using System.Security.Claims;
 using System.Text.Encodings.Web;
 using Microsoft.AspNetCore.Authentication;

@@ -9,10 +9,7 @@ namespace Melteria.Shared
     public record CancellationReasonDto(string Reason);
 }
 
-namespace Melteria.Masterdata
-{
-    public class MasterdataHttpApiModule : AbpModule { }
-}
+namespace Melteria.Masterdata { public class MasterdataHttpApiModule : AbpModule { } }
 
 namespace Melteria.UserManagement
 {
@@ -21,17 +18,8 @@ namespace Melteria.UserManagement
     public abstract class UserManagementController : AbpControllerBase { }
 }
 
-namespace Melteria.NameTranslator
-{
-    public class NameTranslatorHttpApiModule : AbpModule { }
-}
+namespace Melteria.NameTranslator { public class NameTranslatorHttpApiModule : AbpModule { } }
 
-namespace AbpExt.FileManagement
-{
-    public class FileManagementHttpApiModule : AbpModule { }
-}
+namespace AbpExt.FileManagement { public class FileManagementHttpApiModule : AbpModule { } }
 
-namespace AbpEx.GeneralLedger
-{
-    public class GeneralLedgerHttpApiModule : AbpModule { }
-}
+namespace AbpEx.GeneralLedger { public class GeneralLedgerHttpApiModule : AbpModule { } }

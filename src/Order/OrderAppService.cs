@@ -93,7 +93,7 @@ public record CollectOrderMoneyDto(Guid OrderId, decimal Amount);
 
 public class Order : OrderDto<OrderService.OrderService>
 {
-    // The one place where an order's amounts are worked out, from its lines not cancelled.
+    // The one place where an order's amounts are worked out.
     public void Recalculate()
     {
         var lines = Services.Where(l => l.Status != OrderServiceStatusEnum.Cancelled).ToList();
@@ -109,8 +109,6 @@ public class Order : OrderDto<OrderService.OrderService>
 
 public class OrderAppService(RisDbContext db, IOrderCalculationsAppService calculations, CurrentUser currentUser) : IOrderAppService, ITransientDependency
 {
-    private const string NotFound = "Order not found.";
-
     public Task<string> GetOrderCodeByReservationIdAsync(Guid reservationId) =>
         db.Orders.Where(o => o.ReservationId == reservationId).Select(o => o.Code).FirstOrDefaultAsync();
 
@@ -158,10 +156,9 @@ public class OrderAppService(RisDbContext db, IOrderCalculationsAppService calcu
     public async Task<IRemoteStreamContent> ExportServiceDirAsync(OrderGetListDto input)
     {
         var columns = typeof(OrderServiceDirDto).GetProperties();
-        var csv = new StringBuilder().AppendLine(string.Join(",", columns.Select(c => c.Name)));
-        foreach (var row in await Details(input, l => true).ToListAsync())
-            csv.AppendLine(string.Join(",", columns.Select(c => c.GetValue(row))));
-        return new RemoteStreamContent(new MemoryStream(Encoding.UTF8.GetBytes(csv.ToString())), "ServiceDir.csv", "text/csv");
+        var rows = (await Details(input, l => true).ToListAsync()).Select(r => string.Join(",", columns.Select(c => c.GetValue(r))));
+        var csv = string.Join("\n", rows.Prepend(string.Join(",", columns.Select(c => c.Name))));
+        return new RemoteStreamContent(new MemoryStream(Encoding.UTF8.GetBytes(csv)), "ServiceDir.csv", "text/csv");
     }
 
     public async Task<ResultDto<OrderDto>> CollectMoneyAsync(CollectOrderMoneyDto input)
@@ -196,7 +193,7 @@ public class OrderAppService(RisDbContext db, IOrderCalculationsAppService calcu
 
     private async Task<ResultDto<T>> Change<T>(Guid id, Action<Order> change, Func<Order, T> result)
     {
-        if (await db.FindOrderAsync(id) is not { } order) return ResultDto.Fail<T>(NotFound);
+        if (await db.FindOrderAsync(id) is not { } order) return ResultDto.Fail<T>("Order not found.");
         change(order);
         order.Recalculate();
         await db.SaveChangesAsync();

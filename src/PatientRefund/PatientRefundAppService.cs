@@ -36,8 +36,7 @@ public class PatientRefundAppService(RisDbContext db, CurrentUser currentUser) :
     public async Task<ResultDto<PatientRefundReasonDto>> CreateRefundAsync(PatientRefundReasonDto input)
     {
         if (string.IsNullOrWhiteSpace(input.Name)) return ResultDto.Fail<PatientRefundReasonDto>("A refund reason needs a name.");
-        var reason = new PatientRefundReason { Name = input.Name };
-        db.PatientRefundReasons.Add(reason);
+        var reason = db.PatientRefundReasons.Add(new() { Name = input.Name }).Entity;
         await db.SaveChangesAsync();
         return ResultDto.Ok(reason.Adapt<PatientRefundReasonDto>());
     }

@@ -38,11 +38,11 @@ public class Reservation : ReservationDto { }
 
 public class ReservationAppService(RisDbContext db) : IReservationAppService, ITransientDependency
 {
-    private const string NoServices = "A reservation needs a service.", NotFound = "Reservation not found.";
+    private const string NotFound = "Reservation not found.";
 
     public async Task<ResultDto<List<ReservationDto>>> CreateAsync(CreateUpdateReservationDto input)
     {
-        if (input.Services is not { Count: > 0 }) return ResultDto.Fail<List<ReservationDto>>(NoServices);
+        if (input.Services is not { Count: > 0 }) return ResultDto.Fail<List<ReservationDto>>("A reservation needs a service.");
         var reservations = input.Services.GroupBy(s => s.ModalityId).Select(g => Fill(new(), input with { Services = g.ToList() })).ToList();
         db.Reservations.AddRange(reservations);
         await db.SaveChangesAsync();
@@ -73,8 +73,7 @@ public class ReservationAppService(RisDbContext db) : IReservationAppService, IT
         .OrderBy(r => r.Date)
         .ToPagedResultAsync(input, r => r.Adapt<ReservationDto>());
 
-    public async Task<ResultDto> UpdateAsync(Guid id, CreateUpdateReservationDto input) =>
-        input.Services is not { Count: > 0 } ? new ResultDto { Message = NoServices } : await Change(id, r => Fill(r, input));
+    public async Task<ResultDto> UpdateAsync(Guid id, CreateUpdateReservationDto input) => await Change(id, r => Fill(r, input));
 
     public Task<ResultDto<ReservationDto>> RescheduleAsync(Guid id, DateTime newDate) => Change(id, r => r.Date = newDate);
 

@@ -22,8 +22,7 @@ public class SettingsAppService(RisDbContext db, CurrentUser currentUser) : ISet
     public async Task SetRisUserPreferencesAsync(RisUserPreferencesDto input)
     {
         var preferences = await db.UserPreferences.FindAsync(currentUser.Id);
-        if (preferences == null)
-            db.UserPreferences.Add(preferences = new RisUserPreferences { UserId = currentUser.Id });
+        if (preferences == null) db.UserPreferences.Add(preferences = new RisUserPreferences { UserId = currentUser.Id });
         input.Adapt(preferences);
         await db.SaveChangesAsync();
     }

@@ -31,8 +31,7 @@ public class UserShiftAppService(RisDbContext db) : IUserShiftAppService, ITrans
 
     public async Task<ResultDto<UserShiftDto>> EndShiftAsync(Guid userShiftId)
     {
-        var shift = await db.UserShifts.FindAsync(userShiftId);
-        if (shift is not { IsOpen: true }) return ResultDto.Fail<UserShiftDto>("Shift not found or already ended.");
+        if (await db.UserShifts.FindAsync(userShiftId) is not { IsOpen: true } shift) return ResultDto.Fail<UserShiftDto>("Shift not found or already ended.");
         shift.IsOpen = false;
         await db.SaveChangesAsync();
         return ResultDto.Ok(shift.Adapt<UserShiftDto>());

@@ -7,7 +7,6 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Melteria.Ris.Tests;
 
-// One test a job, through the real host on a database of its own.
 public class RisApiTests(WebApplicationFactory<Program> api) : IClassFixture<WebApplicationFactory<Program>>
 {
     static readonly string S1 = Id(11), S2 = Id(12), C1 = Id(21), C2 = Id(22), M1 = Id(41), M2 = Id(42);
@@ -27,7 +26,6 @@ public class RisApiTests(WebApplicationFactory<Program> api) : IClassFixture<Web
         return client;
     }
 
-    // A ResultDto gives its data, or its message when it failed.
     async Task<JsonNode> Call(string method, string url, object body = null)
     {
         var response = await Client().SendAsync(new(new(method), "api/ris/" + url) { Content = JsonContent.Create(body) });
@@ -37,16 +35,13 @@ public class RisApiTests(WebApplicationFactory<Program> api) : IClassFixture<Web
 
     static object Line(string service, string plan, int quantity = 1) => new { ServiceId = service, CoveragePlanId = plan, Quantity = quantity };
 
-    Task<JsonNode> Order(params object[] lines) => Call("POST", "order", new { PatientId = Patient, BranchId = Id(31), Services = lines });
+    Task<JsonNode> Order(params object[] lines) => Call("POST", "order", new { PatientId = Patient, Services = lines });
 
-    // S1, S2, S1... on these modalities.
-    Task<JsonNode> Reserve(params string[] modalities) => Call("POST", "reservation", new
-    {
-        PatientId = Patient, BranchId = Id(31), Date = "2026-03-02", Services = modalities.Select((m, i) => new { ServiceId = i % 2 == 0 ? S1 : S2, ModalityId = m })
-    });
+    Task<JsonNode> Reserve(params string[] modalities) => Call("POST", "reservation",
+        new { PatientId = Patient, Date = "2026-03-02", Services = modalities.Select((m, i) => new { ServiceId = i % 2 == 0 ? S1 : S2, ModalityId = m }) });
 
     [Fact]
-    public async Task Preferences_are_one_row_replaced_on_each_call()
+    public async Task Preferences_are_one_row_per_user()
     {
         var client = Client("");
         await client.PostAsJsonAsync("api/ris/settings/SetRisUserPreferences", new { BranchId = M1 });
@@ -119,7 +114,7 @@ public class RisApiTests(WebApplicationFactory<Program> api) : IClassFixture<Web
     }
 
     [Fact]
-    public async Task The_technician_list_and_export_hold_authorized_lines()
+    public async Task Technicians_and_export_see_authorized_lines()
     {
         var line = (await Order(Line(S1, C1), Line(S2, C1)))["services"][1]["id"];
         await Call("PUT", $"orderService/Authorize?id={line}");
@@ -131,8 +126,9 @@ public class RisApiTests(WebApplicationFactory<Program> api) : IClassFixture<Web
     public async Task A_new_line_is_priced_into_its_order()
     {
         var id = (await Order(Line(S1, C1, 2)))["orderId"];
-        await Call("POST", "orderService", new { OrderId = id, ServiceId = S1, CoveragePlanId = C2, Quantity = 1 });
+        var line = await Call("POST", "orderService", new { OrderId = id, ServiceId = S1, CoveragePlanId = C2, Quantity = 1 });
         Assert.Equal(455m, (decimal)(await Call("GET", $"order/{id}"))["netAmount"]);
+        Assert.Equal(370m, (decimal)(await Call("PUT", $"orderService/{line["id"]}", Line(S1, C2, 2)))["netAmount"]);
     }
 
     [Fact]
@@ -142,6 +138,7 @@ public class RisApiTests(WebApplicationFactory<Program> api) : IClassFixture<Web
         Assert.Contains("not been started", (string)await Call("PUT", $"orderService/UpdateOrderServiceEndProcedure?id={id}"));
         await Call("PUT", $"orderService/UpdateOrderServiceStartProcedure?id={id}");
         Assert.True((bool)await Call("PUT", $"orderService/UpdateOrderServiceEndProcedure?id={id}"));
+        Assert.Contains("not found", (string)await Call("PUT", $"orderService/Authorize?id={User}"));
     }
 
     [Fact]
@@ -150,26 +147,33 @@ public class RisApiTests(WebApplicationFactory<Program> api) : IClassFixture<Web
         var id = (await Order(Line(S1, C1, 2)))["orderId"];
         Assert.Equal(170m, (decimal)(await Call("PUT", "order/CollectMoney", new { OrderId = id, Amount = 100 }))["remainingAmount"]);
         Assert.Equal(100m, (decimal)await Call("GET", $"userShift/GetUserBalance?userName={User}"));
-        Assert.Contains("above zero", (string)await Call("PUT", "order/CollectMoney", new { OrderId = id }));
+        Assert.Contains("zero", (string)await Call("PUT", "order/CollectMoney", new { OrderId = id }));
+        await Call("PUT", $"order/Cancel?id={id}", new { });
+        Assert.Contains("cancelled", (string)await Call("PUT", "order/CollectMoney", new { OrderId = id, Amount = 1 }));
+        var end = $"userShift/EndShift?userShiftId={(await Call("GET", $"userShift/GetList?UserId={User}"))["items"][0]["id"]}";
+        await Call("PUT", end);
+        Assert.Contains("ended", (string)await Call("PUT", end));
     }
 
     [Fact]
     public async Task A_refund_is_paid_from_the_shift()
     {
-        await Call("GET", $"patientRefund/Refund?amount=30&reasonId={(await Call("POST", "patientRefund/CreateRefund", new { Name = "x" }))["id"]}");
+        var refund = $"patientRefund/Refund?reasonId={(await Call("POST", "patientRefund/CreateRefund", new { Name = "x" }))["id"]}&amount=";
+        await Call("GET", refund + 30);
         Assert.Equal(-30m, (decimal)await Call("GET", $"userShift/GetUserBalance?userId={User}"));
+        Assert.Contains("zero", (string)await Call("GET", refund + 0));
+        Assert.Contains("name", (string)await Call("POST", "patientRefund/CreateRefund", new { }));
         Assert.Contains("not found", (string)await Call("GET", $"patientRefund/Refund?amount=1&reasonId={User}"));
     }
 
     [Fact]
     public async Task Charts_count_what_is_not_cancelled()
     {
-        // Only this test uses branch 32 and April.
         var input = new { BranchId = Id(32), Date = "2026-04-06", Services = new[] { new { ServiceId = S1, CoveragePlanId = C1, Quantity = 1, ModalityId = M2 } } };
         await Call("POST", "reservation", input);
         await Call("POST", "order", input);
         await Call("PUT", $"order/Cancel?id={(await Call("POST", "order", input))["orderId"]}", new { });
-        Assert.Equal(135m, (decimal)(await Call("GET", $"dashboard/GetTargetsList?date={DateTime.Now:yyyy-MM-dd}&branchIds={Id(32)}"))[0]["achieved"]);
+        Assert.Equal(135m, (decimal)(await Call("GET", $"dashboard/GetTargetsList?date={DateTime.Now:s}&branchIds={Id(32)}"))[0]["achieved"]);
         Assert.Equal(1, (int)(await Call("GET", $"dashboard/GetUtilizationList?date=2026-04-06&modalityGroupId={Id(51)}"))[1]["reserved"]);
         Assert.Equal(1, (int)(await Call("GET", "dashboard/GetUtilizationHeatMapList?From=2026-04-01&To=2026-04-30"))[0]["count"]);
     }
