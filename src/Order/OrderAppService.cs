@@ -112,7 +112,7 @@ public class OrderAppService(RisDbContext db, IOrderCalculationsAppService calcu
     public Task<string> GetOrderCodeByReservationIdAsync(Guid reservationId) =>
         db.Orders.Where(o => o.ReservationId == reservationId).Select(o => o.Code).FirstOrDefaultAsync();
 
-    public Task<ResultDto<OrderDto>> GetAsync(Guid id) => Change(id, o => { });
+    public Task<ResultDto<OrderDto>> GetAsync(Guid id) => Change(id, null);
 
     public Task<ResultDto<PagedResultDto<OrderDto>>> GetListAsync(OrderGetListDto input) => Filter(input).ToPagedResultAsync(input, o => o.Adapt<OrderDto>());
 
@@ -135,7 +135,7 @@ public class OrderAppService(RisDbContext db, IOrderCalculationsAppService calcu
         return ResultDto.Ok(order.Adapt<OrderDto>());
     }
 
-    public Task<ResultDto<AddOrderServiceDto>> GetAddOrderServiceDtoAsync(Guid id) => Change(id, o => { }, o => o.Adapt<AddOrderServiceDto>());
+    public Task<ResultDto<AddOrderServiceDto>> GetAddOrderServiceDtoAsync(Guid id) => Change(id, null, o => o.Adapt<AddOrderServiceDto>());
 
     public async Task<ResultDto> DeleteAsync(Guid id) => await Change(id, o => db.Orders.Remove(o));
 
@@ -169,7 +169,7 @@ public class OrderAppService(RisDbContext db, IOrderCalculationsAppService calcu
         return await Change(input.OrderId, o => { o.PaidAmount += input.Amount; shift.Balance += input.Amount; });
     }
 
-    public Task<ResultDto<OrderMoneyDto>> GetOrderMoneyAsync(Guid orderId) => Change(orderId, o => { }, o => o.Adapt<OrderMoneyDto>());
+    public Task<ResultDto<OrderMoneyDto>> GetOrderMoneyAsync(Guid orderId) => Change(orderId, null, o => o.Adapt<OrderMoneyDto>());
 
     public async Task<ResultDto<OrderDto>> AddOrderServicesAsync(Guid id, AddOrderServiceDto input)
     {
@@ -194,9 +194,7 @@ public class OrderAppService(RisDbContext db, IOrderCalculationsAppService calcu
     private async Task<ResultDto<T>> Change<T>(Guid id, Action<Order> change, Func<Order, T> result)
     {
         if (await db.FindOrderAsync(id) is not { } order) return ResultDto.Fail<T>("Order not found.");
-        change(order);
-        order.Recalculate();
-        await db.SaveChangesAsync();
+        if (change != null) { change(order); order.Recalculate(); await db.SaveChangesAsync(); }
         return ResultDto.Ok(result(order));
     }
 

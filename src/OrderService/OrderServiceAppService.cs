@@ -56,7 +56,7 @@ public class OrderServiceAppService(RisDbContext db, IOrderCalculationsAppServic
 {
     private const string NotFound = "Ordered service not found.";
 
-    public Task<ResultDto<OrderServiceDto>> GetAsync(Guid id) => Change(id, l => l.Adapt<OrderServiceDto>());
+    public Task<ResultDto<OrderServiceDto>> GetAsync(Guid id) => Change(id, l => l.Adapt<OrderServiceDto>(), false);
 
     public async Task<ResultDto<List<Guid>>> GetOrderCoveragePlanIdsAsync(Guid orderId) =>
         ResultDto.Ok(await db.OrderServices.Where(l => l.OrderId == orderId).Select(l => l.CoveragePlanId).Distinct().ToListAsync());
@@ -97,7 +97,7 @@ public class OrderServiceAppService(RisDbContext db, IOrderCalculationsAppServic
 
     public async Task<ResultDto> AuthorizeAsync(Guid id) => await Change(id, l => l.IsAuthorized = true);
 
-    public Task<ResultDto<string>> GetOrderServiceCommentAsync(Guid id) => Change(id, l => l.Comment);
+    public Task<ResultDto<string>> GetOrderServiceCommentAsync(Guid id) => Change(id, l => l.Comment, false);
 
     public Task<ResultDto<bool>> UpdateOrderServiceCommentAsync(Guid id, string newComment) => Change(id, l => { l.Comment = newComment; return true; });
 
@@ -113,13 +113,12 @@ public class OrderServiceAppService(RisDbContext db, IOrderCalculationsAppServic
     public Task<ResultDto<bool>> UpdateOrderServiceResetProcedureAsync(Guid id) =>
         Change(id, l => { l.Status = OrderServiceStatusEnum.Ordered; l.StartTime = l.EndTime = null; return true; });
 
-    private async Task<ResultDto<T>> Change<T>(Guid id, Func<OrderService, T> change)
+    private async Task<ResultDto<T>> Change<T>(Guid id, Func<OrderService, T> change, bool save = true)
     {
-        var order = await db.Orders.Include(o => o.Services).FirstOrDefaultAsync(o => o.Services.Any(l => l.Id == id));
-        if (order == null) return ResultDto.Fail<T>(NotFound);
+        if (await db.Orders.Include(o => o.Services).FirstOrDefaultAsync(o => o.Services.Any(l => l.Id == id)) is not { } order)
+            return ResultDto.Fail<T>(NotFound);
         var result = change(order.Services.First(l => l.Id == id));
-        order.Recalculate();
-        await db.SaveChangesAsync();
+        if (save) { order.Recalculate(); await db.SaveChangesAsync(); }
         return ResultDto.Ok(result);
     }
 }
