@@ -40,13 +40,9 @@ namespace Melteria.Ris
         {
             return _patientRefundAppService.GetListAsync(input);
         }
-        /// <summary>
-        /// This action moves money yet is exposed as a GET, so every argument, including the
-        /// free-text reason and comment, travels in the query string.
-        /// </summary>
         [Authorize("Ris.PatientRefund")]
-        [HttpGet("Refund")]
-        public Task<ResultDto> RefundAsync(Guid accountId, decimal amount, Guid reasonId, string reason, string comment)
+        [HttpPost("Refund")]
+        public Task<ResultDto> RefundAsync([FromForm] Guid accountId, [FromForm] decimal amount, [FromForm] Guid reasonId, [FromForm] string reason, [FromForm] string comment)
         {
             return _patientRefundAppService.RefundAsync(accountId, amount, reasonId, reason, comment);
         }

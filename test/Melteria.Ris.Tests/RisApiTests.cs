@@ -28,7 +28,7 @@ public class RisApiTests(WebApplicationFactory<Program> api) : IClassFixture<Web
 
     async Task<JsonNode> Call(string method, string url, object body = null)
     {
-        var response = await Client().SendAsync(new(new(method), "api/ris/" + url) { Content = JsonContent.Create(body) });
+        var response = await Client().SendAsync(new(new(method), "api/ris/" + url) { Content = body as HttpContent ?? JsonContent.Create(body) });
         var json = JsonNode.Parse(await response.Content.ReadAsStringAsync());
         return json is JsonObject o && o.ContainsKey("message") && o["isSuccess"] is { } ok ? (bool)ok ? o["data"] : o["message"] : json;
     }
@@ -158,12 +158,13 @@ public class RisApiTests(WebApplicationFactory<Program> api) : IClassFixture<Web
     [Fact]
     public async Task A_refund_is_paid_from_the_shift()
     {
-        var refund = $"patientRefund/Refund?reasonId={(await Call("POST", "patientRefund/CreateRefund", new { Name = "x" }))["id"]}&amount=";
-        await Call("GET", refund + 30);
+        Task<JsonNode> Refund(string form) => Call("POST", "patientRefund/Refund", new StringContent(form, null, "application/x-www-form-urlencoded"));
+        var refund = $"reasonId={(await Call("POST", "patientRefund/CreateRefund", new { Name = "x" }))["id"]}&amount=";
+        await Refund(refund + 30);
         Assert.Equal(-30m, (decimal)await Call("GET", $"userShift/GetUserBalance?userId={User}"));
-        Assert.Contains("zero", (string)await Call("GET", refund + 0));
+        Assert.Contains("zero", (string)await Refund(refund + 0));
         Assert.Contains("name", (string)await Call("POST", "patientRefund/CreateRefund", new { }));
-        Assert.Contains("not found", (string)await Call("GET", $"patientRefund/Refund?amount=1&reasonId={User}"));
+        Assert.Contains("not found", (string)await Refund($"amount=1&reasonId={User}"));
     }
 
     [Fact]
