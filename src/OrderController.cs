@@ -98,8 +98,7 @@ namespace Melteria.Ris
             // This resolves the calculation service through the lazy provider of the ABP base
             // controller. A missing registration throws here at request time, not when the
             // controller is built.
-            var OrderCalculationService = LazyServiceProvider.LazyGetRequiredService<IOrderCalculationsAppService>();
-            return OrderCalculationService.CalculateLineItem(request);
+            return LazyServiceProvider.LazyGetRequiredService<IOrderCalculationsAppService>().CalculateLineItem(request);
         }
         /// <summary>
         /// The result is a FluentResults Result holding a value tuple. How the tuple members appear
@@ -108,8 +107,7 @@ namespace Melteria.Ris
         [HttpGet("GetServicePrice")]
         public Task<Result<(decimal price, decimal paidByProvider, decimal discount, bool IsPercentageDiscount)>> GetServicePrice(Guid serviceId, Guid coveragePlanId)
         {
-            var OrderCalculationService = LazyServiceProvider.LazyGetRequiredService<IOrderCalculationsAppService>();
-            return OrderCalculationService.GetServicePrice(serviceId, coveragePlanId);
+            return LazyServiceProvider.LazyGetRequiredService<IOrderCalculationsAppService>().GetServicePrice(serviceId, coveragePlanId);
         }
         /// <summary>
         /// The services array and the extra discount are both bound from the request.
@@ -119,8 +117,7 @@ namespace Melteria.Ris
         [HttpPost("CalculateOrder")]
         public Task<OrderCalculationResult> CalculateOrder(LineItemCalculationRequest[] services, decimal extraDiscount, bool IsPercentageDiscount)
         {
-            var OrderCalculationService = LazyServiceProvider.LazyGetRequiredService<IOrderCalculationsAppService>();
-            return OrderCalculationService.CalculateOrder(services, extraDiscount,IsPercentageDiscount);
+            return LazyServiceProvider.LazyGetRequiredService<IOrderCalculationsAppService>().CalculateOrder(services, extraDiscount,IsPercentageDiscount);
         }
         /// <summary>
         /// Cancelling is guarded by the update permission. There is no separate cancel permission
