@@ -30,10 +30,10 @@ namespace Melteria.Ris
         /// Only the order service is injected here. The calculation service is resolved on demand,
         /// so requests that never calculate do not construct it.
         /// </summary>
-        private IOrderAppService OrderService;
+        private IOrderAppService OrderAppService;
         public OrderController(IOrderAppService orderAppService)
         {
-            OrderService = orderAppService;
+            OrderAppService = orderAppService;
         }
         /// <summary>
         /// The ":Guid" route constraint makes a malformed id fail to match this route, so the
@@ -43,31 +43,31 @@ namespace Melteria.Ris
         [HttpGet("OrderCodeByReservationId/{reservationId:Guid}")]
         public Task<string> GetOrderCodeByReservationIdAsync(Guid reservationId)
         {
-            return OrderService.GetOrderCodeByReservationIdAsync(reservationId);
+            return OrderAppService.GetOrderCodeByReservationIdAsync(reservationId);
         }
         [Authorize("Ris.Order")]
         [HttpGet("{id:Guid}")]
         public async Task<ResultDto<OrderDto>> GetAsync(Guid id)
         {
-            return await OrderService.GetAsync(id);
+            return await OrderAppService.GetAsync(id);
         }
         [Authorize("Ris.Order")]
         [HttpGet("GetList")]
         public async Task<ResultDto<Volo.Abp.Application.Dtos.PagedResultDto<OrderDto>>> GetListAsync(OrderGetListDto input)
         {
-            return await OrderService.GetListAsync(input);
+            return await OrderAppService.GetListAsync(input);
         }
         [Authorize("Ris.Order")]
         [HttpGet("GetListWithDetails")]
         public async Task<ResultDto<Volo.Abp.Application.Dtos.PagedResultDto<OrderServiceDirDto>>> GetListWithDetailsAsync(OrderGetListDto input)
         {
-            return await OrderService.GetListWithDetailsAsync(input);
+            return await OrderAppService.GetListWithDetailsAsync(input);
         }
         [Authorize("Ris.Order")]
         [HttpGet("GetOrderInvoiceList")]
         public async Task<ResultDto<Volo.Abp.Application.Dtos.PagedResultDto<OrderInvoiceDto>>> GetOrderInvoiceListAsync(OrderGetListDto input)
         {
-            return await OrderService.GetOrderInvoiceListAsync(input);
+            return await OrderAppService.GetOrderInvoiceListAsync(input);
         }
         /// <summary>
         /// Creating and deleting orders need their own permissions, separate from the read
@@ -77,19 +77,19 @@ namespace Melteria.Ris
         [HttpPost]
         public async Task<ResultDto<OrderDto>> CreateAsync(CreateUpdateOrderDto input)
         {
-            return await OrderService.CreateAsync(input); 
+            return await OrderAppService.CreateAsync(input); 
         }
         [Authorize("Ris.Order")]
         [HttpGet("GetAddOrderServiceDto")]
         public async Task<ResultDto<AddOrderServiceDto>> GetAddOrderServiceDtoAsync(Guid id)
         {
-            return await OrderService.GetAddOrderServiceDtoAsync(id);
+            return await OrderAppService.GetAddOrderServiceDtoAsync(id);
         }
         [Authorize("Ris.Order.Delete")]
         [HttpDelete("{id:Guid}")]
         public async Task<ResultDto> DeleteAsync(Guid id)
         {
-            return await OrderService.DeleteAsync(id);
+            return await OrderAppService.DeleteAsync(id);
         }
         //---------CALCULATIONS-------
         [HttpPost("CalculateLineItem")]
@@ -127,31 +127,31 @@ namespace Melteria.Ris
         [HttpPut("Cancel")]
         public async Task<ResultDto<OrderDto>> CancelAsync(Guid id, Shared.CancellationReasonDto reason)
         {
-            return await OrderService.CancelAsync(id,reason);
+            return await OrderAppService.CancelAsync(id,reason);
         }
         [Authorize("Ris.Order.Update")]
         [HttpPut("UpdateOrderVisitInfo")]
         public Task<ResultDto<OrderDto>> UpdateOrderVisitInfoAsync(Guid id, UpdateOrderVisitInfoDto input)
         {
-            return OrderService.UpdateOrderVisitInfoAsync(id, input);
+            return OrderAppService.UpdateOrderVisitInfoAsync(id, input);
         }
         [Authorize("Ris.Order.Update")]
         [HttpPut("UpdateOrderAttachments")]
         public Task<ResultDto<OrderDto>> UpdateOrderAttachmentsAsync(Guid id, ICollection<OrderValueObjectDto> attachedFiles)
         {
-            return OrderService.UpdateOrderAttachmentsAsync(id, attachedFiles);
+            return OrderAppService.UpdateOrderAttachmentsAsync(id, attachedFiles);
         }
         [Authorize("Ris.Order.Update")]
         [HttpPut("UpdateOrderMedicalAttachments")]
         public Task<ResultDto<OrderDto>> UpdateOrderMedicalAttachmentsAsync(Guid id, ICollection<OrderValueObjectDto> attachedFiles)
         {
-            return OrderService.UpdateOrderMedicalAttachmentsAsync(id, attachedFiles);
+            return OrderAppService.UpdateOrderMedicalAttachmentsAsync(id, attachedFiles);
         }
         [Authorize("Ris.Order.Update")]
         [HttpPut("UpdateOrderExtraInputs")]
         public Task<ResultDto<OrderDto>> UpdateOrderExtraInputsAsync(Guid id, ICollection<OrderProviderExtraInputDto> extraInputs)
         {
-            return OrderService.UpdateOrderExtraInputsAsync(id, extraInputs);
+            return OrderAppService.UpdateOrderExtraInputsAsync(id, extraInputs);
         }
 
         /// <summary>
@@ -161,7 +161,7 @@ namespace Melteria.Ris
         [HttpGet("ExportServiceDir")]
         public Task<IRemoteStreamContent> ExportServiceDirAsync(OrderGetListDto input)
         {
-            return OrderService.ExportServiceDirAsync(input);
+            return OrderAppService.ExportServiceDirAsync(input);
         }
 
         /// <summary>
@@ -172,14 +172,14 @@ namespace Melteria.Ris
         [HttpPut("CollectMoney")]
         public Task<ResultDto<OrderDto>> CollectMoneyAsync(CollectOrderMoneyDto input)
         {
-            return OrderService.CollectMoneyAsync(input);
+            return OrderAppService.CollectMoneyAsync(input);
         }
 
         [Authorize("Ris.Order.Update")]
         [HttpGet("CollectMoney")]
         public Task<ResultDto<OrderMoneyDto>> GetOrderMoneyAsync(Guid orderId)
         {
-            return OrderService.GetOrderMoneyAsync(orderId);
+            return OrderAppService.GetOrderMoneyAsync(orderId);
         }
 
         /// <summary>
@@ -190,14 +190,14 @@ namespace Melteria.Ris
         [HttpPut("AddOrderServices")]
         public Task<ResultDto<OrderDto>> AddOrderServicesAsync(Guid id, AddOrderServiceDto input)
         {
-            return OrderService.AddOrderServicesAsync(id, input);
+            return OrderAppService.AddOrderServicesAsync(id, input);
         }
 
         [Authorize("Ris.Order")]
         [HttpGet("TechnicianOrdersFilteredDetailsQuery")]
         public Task<ResultDto<Volo.Abp.Application.Dtos.PagedResultDto<OrderServiceDirDto>>> TechnicianOrdersFilteredDetailsQuery(OrderGetListDto input)
         {
-            return OrderService.TechnicianOrdersFilteredDetailsQuery(input);
+            return OrderAppService.TechnicianOrdersFilteredDetailsQuery(input);
         }
 
         /// <summary>
@@ -208,7 +208,7 @@ namespace Melteria.Ris
         [HttpGet("GetServicesIds")]
         public Task<List<Guid>> GetServicesIdsAsync(Guid OrderId)
         {
-            return OrderService.GetServicesIdsAsync(OrderId);
+            return OrderAppService.GetServicesIdsAsync(OrderId);
         }
     }
 }
